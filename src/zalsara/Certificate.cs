@@ -70,8 +70,7 @@ namespace zalsara
 		/// <param name="CertData">证书链（base64编码的单个证书数据）</param>
 		public void DisplayCert(string CertData)
 		{
-			X509Certificate2 cert = new X509Certificate2();
-			cert.Import(Encoding.Unicode.GetBytes(CertData), string.Empty, X509KeyStorageFlags.DefaultKeySet);
+			X509Certificate2 cert = new X509Certificate2(Convert.FromBase64String(CertData));
 			
 			CRYPTUI_VIEWCERTIFICATE_STRUCT certViewStruct = new CRYPTUI_VIEWCERTIFICATE_STRUCT();
 			certViewStruct.dwSize = Marshal.SizeOf(certViewStruct);

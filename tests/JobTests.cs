@@ -45,6 +45,7 @@ namespace zalsara.Tests
 
 		[DllImport("libc.so.6")] static extern int dup(int fd);
 		[DllImport("libc.so.6")] static extern int dup2(int fd, int to);
+		[DllImport("libc.so.6")] static extern int close(int fd);
 
 		// Runs the body with standard output sent to a file, and gives back the dialog lines the CryptUI stand-in wrote.
 		static string Dialogs(Action body)
@@ -55,7 +56,7 @@ namespace zalsara.Tests
 			{
 				dup2((int)file.SafeFileHandle.DangerousGetHandle(), 1);
 				try { body(); }
-				finally { dup2(saved, 1); }
+				finally { dup2(saved, 1); close(saved); }
 			}
 			string lines = File.ReadAllText(path);
 			File.Delete(path);

@@ -38,7 +38,7 @@ namespace zalsara
             store.Open(OpenFlags.ReadOnly);
 
             // Find the certificate that will be used to sign the data.
-            X509Certificate2Collection collection = (X509Certificate2Collection)store.Certificates.Find(
+            X509Certificate2Collection collection = store.Certificates.Find(
                 X509FindType.FindBySerialNumber, strSN, false);
             if (collection.Count == 0)
             {
@@ -65,9 +65,7 @@ namespace zalsara
             signedCms.ComputeSignature(cmsSigner, false);
 
             // Encode the PKCS #7 message.
-            byte[] encodedBytes = signedCms.Encode();
-
-			return encodedBytes;
+            return signedCms.Encode();
 		}
 
 		/// <summary>
